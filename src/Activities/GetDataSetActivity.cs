@@ -6,6 +6,7 @@ using System.Workflow.ComponentModel;
 using System.Collections;
 using System.Workflow.ComponentModel.Compiler;
 using System.ComponentModel;
+using System.ComponentModel.Design;
 using System.Workflow.ComponentModel.Design;
 
 using Fensanix.Foundation.Diagnostics;

@@ -9,7 +9,7 @@ namespace Fensanix.Foundation.Wwf.Activities
     /// <summary>
     /// Draws the note step with the note shape; everything else comes from BaseActivityDesigner.
     /// </summary>
-    public class NoteActivityDesigner : BaseActivityDesigner
+    public partial class NoteActivityDesigner : BaseActivityDesigner
     {
         /// <summary>
         /// Function inherited by BaseActivityDesigner. This function is mostly to create a Body shape.

@@ -18,13 +18,8 @@ namespace Fensanix.Foundation.Wwf.Activities
     /// A yellow box with the message icon that shows the note's Message text instead of the
     /// activity name.
     /// </summary>
-    public class NoteActivityDesigner : BaseActivityDesigner
+    public partial class NoteActivityDesigner : BaseActivityDesigner
     {
-        protected override GraphicsPath GetBodyPath(Rectangle borders)
-        {
-            return ShapeProvider.Rectangle(borders);
-        }
-
         protected override ColorSet ColorSet {
             get { return ColorSetProvider.Yellow; }
         }
