@@ -40,11 +40,6 @@ namespace System.Workflow.ComponentModel
 
         public Activity Activity { get; private set; }
 
-        public ActivityExecutionStatus ExecutionStatus
-        {
-            get { return Activity.ExecutionStatus; }
-        }
-
         public ActivityExecutionResult ExecutionResult
         {
             get { return Activity.ExecutionResult; }

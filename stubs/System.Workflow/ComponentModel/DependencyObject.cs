@@ -23,28 +23,23 @@ namespace System.Workflow.ComponentModel
 
         public PropertyMetadata(DependencyPropertyOptions options, params Attribute[] attributes)
         {
-            Options = options;
         }
-
-        public DependencyPropertyOptions Options { get; private set; }
     }
 
     public sealed class DependencyProperty
     {
-        private DependencyProperty(string name, Type propertyType, Type ownerType)
+        private DependencyProperty(string name, Type propertyType)
         {
             Name = name;
             PropertyType = propertyType;
-            OwnerType = ownerType;
         }
 
         public string Name { get; private set; }
         public Type PropertyType { get; private set; }
-        public Type OwnerType { get; private set; }
 
         public static DependencyProperty Register(string name, Type propertyType, Type ownerType)
         {
-            return new DependencyProperty(name, propertyType, ownerType);
+            return new DependencyProperty(name, propertyType);
         }
 
         public static DependencyProperty Register(string name, Type propertyType, Type ownerType, PropertyMetadata defaultMetadata)

@@ -64,7 +64,7 @@ namespace System.Workflow.Runtime
         public event EventHandler<WorkflowTerminatedEventArgs> WorkflowTerminated;
         public event EventHandler<WorkflowEventArgs> WorkflowIdled;
 
-        public bool IsStarted { get; private set; }
+        private bool m_started;
 
         public void AddService(object service)
         {
@@ -98,14 +98,14 @@ namespace System.Workflow.Runtime
                 if (service is WorkflowRuntimeService)
                     ((WorkflowRuntimeService)service).Start();
             }
-            IsStarted = true;
+            m_started = true;
         }
 
         public void StopRuntime()
         {
-            if (!IsStarted)
+            if (!m_started)
                 return;
-            IsStarted = false;
+            m_started = false;
             foreach (object service in Services)
             {
                 if (service is WorkflowRuntimeService)
@@ -120,7 +120,7 @@ namespace System.Workflow.Runtime
 
         public WorkflowInstance CreateWorkflow(Type workflowType)
         {
-            if (!IsStarted)
+            if (!m_started)
                 StartRuntime();
             WorkflowInstance instance = new WorkflowInstance(this, (Activity)Activator.CreateInstance(workflowType));
             lock (m_instances)

@@ -2,7 +2,6 @@
 // free-form designers and their connectors.
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
-using System.Drawing;
 
 namespace System.Workflow.ComponentModel.Design
 {
@@ -72,11 +71,6 @@ namespace System.Workflow.ComponentModel.Design
         public virtual bool CanExpandCollapse
         {
             get { return false; }
-        }
-
-        public override Size MinimumSize
-        {
-            get { return new Size(40, 40); }
         }
 
         public Connector AddConnector(ConnectionPoint source, ConnectionPoint target)
