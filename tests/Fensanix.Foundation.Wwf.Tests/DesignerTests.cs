@@ -85,9 +85,8 @@ namespace Fensanix.Foundation.Wwf.Tests
                     pixels.Add(image.GetPixel(x, y));
             textPixels = pixels.Count(c => c.A > 200 && c.GetBrightness() < 0.3f && c.GetSaturation() < 0.3f);
             hues = pixels.ToLookup(Hue);
-            ILookup<string, Color> all = hues;
-            string dominant = all.Where(g => g.Key != null).OrderByDescending(g => g.Count()).Select(g => g.Key).FirstOrDefault();
-            return dominant == null || all[dominant].Count() * 10 < pixels.Count(c => c.A > 0) ? "gray" : dominant;
+            string dominant = hues.Where(g => g.Key != null).OrderByDescending(g => g.Count()).Select(g => g.Key).FirstOrDefault();
+            return dominant == null || hues[dominant].Count() * 10 < pixels.Count(c => c.A > 0) ? "gray" : dominant;
         }
 
         [Fact]

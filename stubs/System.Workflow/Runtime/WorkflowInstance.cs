@@ -71,7 +71,9 @@ namespace System.Workflow.Runtime
             foreach (object runtimeService in m_runtime.Services)
             {
                 ExternalDataExchangeService exchange = runtimeService as ExternalDataExchangeService;
-                if (service == null && exchange != null)
+                if (service != null)
+                    break;
+                if (exchange != null)
                     service = exchange.GetService(serviceType);
             }
             return service;
