@@ -30,8 +30,8 @@ namespace Fensanix.Foundation.Wwf.Activities
                 {
                     this.m_newValue = this.m_oldValue = propertyDescriptor.GetValue(component);
                     // Listens once for the descriptor's value-changed event; OnValueChanged
-                    // records the new value and unsubscribes. If no event is raised, the reported
-                    // new value equals the old one.
+                    // records the new value and unsubscribes, else Dispose does. If no event is
+                    // raised, the reported new value equals the old one.
                     propertyDescriptor.AddValueChanged(component, this.OnValueChanged);
                     changeService.OnComponentChanging(component, propertyDescriptor);
                 }
@@ -47,6 +47,9 @@ namespace Fensanix.Foundation.Wwf.Activities
         }
         public void Dispose()
         {
+            // The value-changed handler is removed here too, for a change that raised no event or
+            // a cancelled checkout; removing it twice does nothing.
+            this.m_property.RemoveValueChanged(this.m_component, this.OnValueChanged);
             // The service is looked up again rather than kept. If it is gone by now, no
             // ComponentChanged is raised.
             IComponentChangeService changeService = this.m_serviceProvider.GetService(typeof(IComponentChangeService)) as IComponentChangeService;

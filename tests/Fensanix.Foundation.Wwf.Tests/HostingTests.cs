@@ -75,7 +75,15 @@ namespace Fensanix.Foundation.Wwf.Tests
             Assert.True(overdue.WaitOne(2000));
             Assert.False(due.WaitOne(0));
             Assert.True(due.WaitOne(5000));
+            // Timers scheduled while earlier ones fire each post once.
+            int posted = 0;
+            for (int i = 0; i < 20000; i++)
+                scheduler.At(state => Interlocked.Increment(ref posted), DateTime.UtcNow.AddMilliseconds(1), Guid.NewGuid());
+            for (int i = 0; i < 100 && posted < 20000; i++)
+                Thread.Sleep(100);
+            Assert.Equal(20000, posted);
             scheduler.At(state => stopped.Set(), DateTime.UtcNow.AddMilliseconds(300), Guid.NewGuid());
+            scheduler.At(state => stopped.Set(), DateTime.UtcNow.AddDays(60), Guid.NewGuid());
             scheduler.Halt();
             Assert.False(WaitHandle.WaitAny(new WaitHandle[] { cancelled, stopped }, 800) != WaitHandle.WaitTimeout);
             Assert.Throws<ArgumentNullException>(() => scheduler.At(null, DateTime.UtcNow, Guid.NewGuid()));

@@ -96,6 +96,10 @@ namespace Fensanix.Foundation.Wwf.Runtime.Hosting
         /// Holds all currently "active" WorkflowTimer and a refernce to just "disabling" it
         /// </summary>
         private Dictionary<Guid, Timer> m_timers;
+        /// <summary>
+        /// The longest due time a Timer takes (4294967294 ms, about 49.7 days)
+        /// </summary>
+        private static readonly TimeSpan s_maxTimerDueTime = TimeSpan.FromMilliseconds(4294967294);
 
         #region Public methods
         /// <summary>
@@ -168,15 +172,20 @@ namespace Fensanix.Foundation.Wwf.Runtime.Hosting
                     "scheduled callback."
                     , timerId, workflowInstanceId, whenUtc);
 
-                // A period of -1 ms (Timeout.Infinite) makes the timer fire once. The Timer
-                // constructor rejects due times above 4294967294 ms (about 49.7 days) with
-                // ArgumentOutOfRangeException.
-                Timer workflowTimer = new Timer(timerCallback, timerInformation, timerAwake, new TimeSpan
-                    (0, 0, 0, 0, -1));
-              
-                // Dictionary.Add throws if the same timerId is scheduled again while its first
-                // timer is still held.
-                m_timers.Add(timerId, workflowTimer); //The timer has to be in the List otherwise it's deleted by the garbage collection at the end of the method                
+                // A period of -1 ms (Timeout.Infinite) makes the timer fire once. A due time above
+                // the longest a Timer takes is waited for in steps: OnTimerCallback waits again
+                // until WhenUtc.
+                // The timer is created and added under the lock, so a timer that fires at once
+                // finds its entry in RemoveTimer.
+                lock (this.m_timers)
+                {
+                    Timer workflowTimer = new Timer(timerCallback, timerInformation, timerAwake < s_maxTimerDueTime ?
+                        timerAwake : s_maxTimerDueTime, new TimeSpan(0, 0, 0, 0, -1));
+
+                    // Dictionary.Add throws if the same timerId is scheduled again while its first
+                    // timer is still held.
+                    m_timers.Add(timerId, workflowTimer); //The timer has to be in the List otherwise it's deleted by the garbage collection at the end of the method                
+                }
             }
             else
             {
@@ -243,6 +252,19 @@ namespace Fensanix.Foundation.Wwf.Runtime.Hosting
                     s_log.DebugFormat("Received timer callback to execute the callback for workflow '{0}' and " +
                         "timerId '{1}' on '{2}'",
                         timerInformation.WorkflowInstanceId, timerInformation.TimerId, timerInformation.WhenUtc);
+                }
+                // A timer that fired before WhenUtc, because its due time was longer than a Timer
+                // takes, waits again unless it was cancelled meanwhile.
+                TimeSpan timerAwake = timerInformation.WhenUtc.Subtract(System.DateTime.UtcNow);
+                if (timerAwake.Ticks > 0)
+                {
+                    lock (this.m_timers)
+                    {
+                        Timer workflowTimer;
+                        if (this.m_timers.TryGetValue(timerInformation.TimerId, out workflowTimer))
+                            workflowTimer.Change(timerAwake < s_maxTimerDueTime ? timerAwake : s_maxTimerDueTime, new TimeSpan(0, 0, 0, 0, -1));
+                    }
+                    return;
                 }
                 // A fired timer is one-shot, so its entry is removed after posting to drop the
                 // reference and dispose the Timer.
