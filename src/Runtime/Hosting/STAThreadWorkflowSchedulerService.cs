@@ -172,7 +172,7 @@ namespace Fensanix.Foundation.Wwf.Runtime.Hosting
                     "scheduled callback."
                     , timerId, workflowInstanceId, whenUtc);
 
-                // A period of -1 ms (Timeout.Infinite) makes the timer fire once. A due time above
+                // An infinite period makes the timer fire once. A due time above
                 // the longest a Timer takes is waited for in steps: OnTimerCallback waits again
                 // until WhenUtc.
                 // The timer is created and added under the lock, so a timer that fires at once
@@ -180,7 +180,7 @@ namespace Fensanix.Foundation.Wwf.Runtime.Hosting
                 lock (this.m_timers)
                 {
                     Timer workflowTimer = new Timer(timerCallback, timerInformation, timerAwake < s_maxTimerDueTime ?
-                        timerAwake : s_maxTimerDueTime, new TimeSpan(0, 0, 0, 0, -1));
+                        timerAwake : s_maxTimerDueTime, Timeout.InfiniteTimeSpan);
 
                     // Dictionary.Add throws if the same timerId is scheduled again while its first
                     // timer is still held.
@@ -262,7 +262,7 @@ namespace Fensanix.Foundation.Wwf.Runtime.Hosting
                     {
                         Timer workflowTimer;
                         if (this.m_timers.TryGetValue(timerInformation.TimerId, out workflowTimer))
-                            workflowTimer.Change(timerAwake < s_maxTimerDueTime ? timerAwake : s_maxTimerDueTime, new TimeSpan(0, 0, 0, 0, -1));
+                            workflowTimer.Change(timerAwake < s_maxTimerDueTime ? timerAwake : s_maxTimerDueTime, Timeout.InfiniteTimeSpan);
                     }
                     return;
                 }
